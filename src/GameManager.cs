@@ -531,6 +531,8 @@ public class GameManager : MonoBehaviour
         {
             ToggleRearMirror();
         }
+
+        PlayerPrefsDeleteAll();
     }
 
     private void ClearGameMessagesTxt()

@@ -48,7 +48,7 @@ namespace SoldaTec
                 //Get speed
                 res.carCurrentSpeed = rck.speed;
                 //Get shift
-                res.isShifting = rck.shift;
+                res.isShifting = rck.isShifting;
                 if (releaseGasAtShifting == ReleaseGasPedal.True) //Full sound simulation. Set this for 2D / 3D games.
                 {
                     if (rck.ControlMode == ControlMode.simple)
