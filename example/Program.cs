@@ -123,7 +123,8 @@ public static class Program
     {
         var text = new System.Text.StringBuilder();
         text.AppendLine($"{go.name}: {(go.activeInHierarchy ? "active" : "inactive")}");
-        text.AppendLine($"  position = {go.transform.position}");
+        var children = string.Join(", ", go.transform.Cast<Transform>().Select(c => c.name));
+        text.AppendLine($"  position = {go.transform.position}, rotation = {go.transform.eulerAngles}, children = [{children}]");
         foreach (var c in go.GetComponentsInChildren<Component>().Where(c => c.gameObject == go && !(c is Transform)))
         {
             var type = c.GetType();
