@@ -193,6 +193,8 @@ public static class Scenes
             if (field.Name.EndsWith("Panel")) go.AddComponent<CanvasGroup>();
             field.SetValue(ui, go);
         }
+        ui.OptionsButtons.SetActive(false);
+        ui.ReturnToLobby.SetActive(false);
         Set(manager, "_uiCanvasFields", ui);
         manager.GameMessagesTxt = With<TMP_Text>(Obj("Game Messages", canvas));
         manager.meshTree = new MeshTreeBase();

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -34,11 +35,13 @@ public class PlayerCar_MeshDamage : MonoBehaviour
             foreach (ContactPoint contact in collision.contacts)
             {
                 Vector3 point = meshFilter.transform.InverseTransformPoint(contact.point);
+                Vector3 hit = vertices.OrderBy(vertex => Vector3.Distance(vertex, point)).First();
 
-                // Vertices near the contact move toward the mesh centre, less the farther they lie.
+                // The hit lands on the vertex nearest the contact; vertices around it move toward
+                // the mesh centre, less the farther they lie.
                 for (int v = 0; v < vertices.Length; v++)
                 {
-                    float distance = Vector3.Distance(vertices[v], point);
+                    float distance = Vector3.Distance(vertices[v], hit);
 
                     if (distance < damageRadius)
                         vertices[v] -= vertices[v].normalized * depth * (1 - distance / damageRadius);
