@@ -17,7 +17,7 @@ namespace UnityEngine
         public static readonly Dictionary<string, Action> SceneBuilders = new Dictionary<string, Action>();
 
         internal static Scene activeScene = new Scene("");
-        static string pendingScene;
+        static readonly Queue<string> pendingScenes = new Queue<string>();
         static bool loading;
         static readonly List<Object> pendingDestroy = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -28,7 +28,7 @@ namespace UnityEngine
         {
             foreach (var root in activeScene.roots.ToArray()) DestroyNow(root);
             activeScene = new Scene("");
-            pendingScene = null;
+            pendingScenes.Clear();
             pendingDestroy.Clear();
             Time.Reset();
             Input.Reset();
@@ -64,19 +64,17 @@ namespace UnityEngine
             Broadcast("LateUpdate");
             foreach (var o in pendingDestroy.ToArray()) DestroyNow(o);
             pendingDestroy.Clear();
-            if (pendingScene != null) LoadNow();
+            while (pendingScenes.Count > 0) LoadNow(pendingScenes.Dequeue());
         }
 
         internal static void LoadScene(string name)
         {
             if (!SceneBuilders.ContainsKey(name)) throw new ArgumentException("Scene '" + name + "' is not among the host's scenes.");
-            pendingScene = name;
+            pendingScenes.Enqueue(name);
         }
 
-        static void LoadNow()
+        static void LoadNow(string name)
         {
-            string name = pendingScene;
-            pendingScene = null;
             foreach (var root in activeScene.roots.ToArray()) DestroyNow(root);
             activeScene = new Scene(name);
             Time.LevelLoaded();

@@ -65,8 +65,6 @@ namespace UnityEngine
         }
     }
 
-    public class MeshRenderer : Renderer { }
-
     public class Projector : Behaviour
     {
         public Material material;
