@@ -26,6 +26,9 @@ static class GameScene
         return PlayerInGame.PlayerCar;
     }
 
+    public static VehicleControl.WheelComponent[] Wheels(VehicleControl car) => (VehicleControl.WheelComponent[])
+        typeof(VehicleControl).GetField("_carWheels", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(car);
+
     public static GameObject Find(string name) => SearchUtility.FindAllObjectsByName(name, false).First();
 
     public static T Get<T>(string name) => Find(name).GetComponent<T>();

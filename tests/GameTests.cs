@@ -272,9 +272,8 @@ public class GameTests
         foreach (var (mode, front, rear) in new[] { (1, false, true), (2, true, false), (0, true, true) })
         {
             var car = GameScene.Load(0.1f, ("DriveTrainPref", mode));
-            var wheels = (VehicleControl.WheelComponent[])typeof(VehicleControl).GetField("_carWheels", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(car);
             Assert.Equal((VehicleControl.WheelType)mode, car._wheelTypeChoise);
-            Assert.Equal(new[] { front, front, rear, rear }, wheels.Select(w => w.IsDrivingWheel));
+            Assert.Equal(new[] { front, front, rear, rear }, GameScene.Wheels(car).Select(w => w.IsDrivingWheel));
         }
     }
 
