@@ -57,7 +57,6 @@ namespace UnityEngine
                 foreach (var body in Scripts<Rigidbody>()) body.Step(Time.fixedDeltaTime);
             }
             Time.SetTime(frameEnd, frameEnd - Time.time);
-            Time.frameCount++;
             StartNew();
             Broadcast("Update");
             foreach (var script in Scripts<MonoBehaviour>()) RunTimers(script);

@@ -16,7 +16,6 @@ namespace UnityEngine
         public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static int frameCount { get; internal set; }
         public static float timeSinceLevelLoad => time - levelLoadTime;
 
         internal static void SetTime(float now, float delta)
@@ -32,7 +31,6 @@ namespace UnityEngine
             time = deltaTime = fixedTime = levelLoadTime = 0;
             fixedDeltaTime = 0.02f;
             maximumDeltaTime = 0.3333333f;
-            frameCount = 0;
         }
     }
 

@@ -26,7 +26,6 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider ? collider.transform : null;
     }
 
     public static class Physics
@@ -62,7 +61,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public Rigidbody attachedRigidbody => transform.root.GetComponent<Rigidbody>();
     }
 
     public class BoxCollider : Collider
@@ -116,7 +114,7 @@ namespace UnityEngine
     {
         public Vector3 point;
         public Collider collider;
-        public float forwardSlip, sidewaysSlip;
+        public float sidewaysSlip;
     }
 
     /// <summary>Grounded when a ray down from it meets a box of another object within radius + suspensionDistance.</summary>

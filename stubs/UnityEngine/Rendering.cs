@@ -38,7 +38,6 @@ namespace UnityEngine
         public Color GetColor(string property) => Get<Color>(property);
         public void SetColor(string property, Color value) => properties[property] = value;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public class Renderer : Component
