@@ -45,8 +45,7 @@ namespace UnityEngine
         public static void Frame(float frameTime = 1f / 60f)
         {
             Input.BeginFrame();
-            Time.deltaTime = Math.Min(frameTime, Time.maximumDeltaTime);
-            float frameEnd = Time.time + Time.deltaTime;
+            float delta = Math.Min(frameTime, Time.maximumDeltaTime), frameEnd = Time.time + delta;
             StartNew();
             while (Time.fixedTime + Time.fixedDeltaTime <= frameEnd + 1e-5f)
             {
@@ -56,7 +55,7 @@ namespace UnityEngine
                 Broadcast("FixedUpdate");
                 foreach (var body in Scripts<Rigidbody>()) body.Step(Time.fixedDeltaTime);
             }
-            Time.SetTime(frameEnd, frameEnd - Time.time);
+            Time.SetTime(frameEnd, delta);
             StartNew();
             Broadcast("Update");
             foreach (var script in Scripts<MonoBehaviour>()) RunTimers(script);
