@@ -84,8 +84,6 @@ public static class Scenes
         return go;
     }
 
-    static T With<T>(GameObject go) where T : Component => go.AddComponent<T>();
-
     /// <summary>
     /// A child that looks straight down, the origin of a shadow's ray.
     /// </summary>
@@ -103,7 +101,7 @@ public static class Scenes
         var manager = Obj("SplashManager").AddComponent<SplashManager>();
         Set(manager, "playButtons", Obj("Play Buttons"));
         var loading = Obj("Loading Text");
-        With<TMP_Text>(loading).text = "Loading...";
+        loading.AddComponent<TMP_Text>().text = "Loading...";
         Set(manager, "loadingTextGo", loading);
     }
 
@@ -115,28 +113,28 @@ public static class Scenes
         Obj("Body", car, new Vector3(0, 0.7f, 0)).AddComponent<Renderer>().sharedMaterial = new Material("Car Paint");
 
         var camera = Obj("Main Camera", null, new Vector3(0, 1.5f, -4.5f));
-        With<Camera>(camera);
-        With<DragMouseOrbit>(camera).target = car;
+        camera.AddComponent<Camera>();
+        camera.AddComponent<DragMouseOrbit>().target = car;
 
         var playerShadow = Obj("Player Shadow");
         playerShadow.AddComponent<Renderer>().sharedMaterial = ShadowMaterial();
-        var raycastShadow = With<RaycastShadowPlayer>(playerShadow);
+        var raycastShadow = playerShadow.AddComponent<RaycastShadowPlayer>();
         raycastShadow.carTransform = car;
         raycastShadow.RaycastOriginOcclusion = DownRay(car, 1);
 
         var sun = Obj("Sun Shadow Projector");
         sun.AddComponent<Projector>().material = ShadowMaterial();
-        var sunRotation = With<ProjectorSunRotation>(sun);
+        var sunRotation = sun.AddComponent<ProjectorSunRotation>();
         sunRotation.ProjectorTarget = car;
         sunRotation.RaycastOriginMain = DownRay(car, 2);
 
         var occlusion = Obj("Occlusion Shadow Projector", null, new Vector3(0, 0.1f, 0));
         occlusion.AddComponent<Projector>().material = ShadowMaterial();
-        With<OcclusionShadowAlpha>(occlusion).RaycastOriginOcclusion = DownRay(occlusion.transform, 0);
+        occlusion.AddComponent<OcclusionShadowAlpha>().RaycastOriginOcclusion = DownRay(occlusion.transform, 0);
 
         var remote = Obj("Remote Car Shadow");
         remote.AddComponent<Renderer>().sharedMaterial = ShadowMaterial();
-        var remoteShadow = With<RemoteCarShadow>(remote);
+        var remoteShadow = remote.AddComponent<RemoteCarShadow>();
         remoteShadow.carTransform = car;
         remoteShadow.RaycastOriginMain = DownRay(car, 3);
 
@@ -145,21 +143,21 @@ public static class Scenes
         waterMaterial.SetVector("WaveSpeed", new Vector4(9, 4.5f, -8, -3.5f));
         waterMaterial.SetFloat("_WaveScale", 0.1f);
         water.AddComponent<Renderer>().sharedMaterial = waterMaterial;
-        With<WaterSample>(water);
+        water.AddComponent<WaterSample>();
 
         var mirror = Obj("Mirror Plane", null, new Vector3(0, 0, 10));
         mirror.transform.rotation = Quaternion.Euler(0, 30, 0);
-        var probe = With<ControlProbe>(Obj("Reflection Probe"));
+        var probe = Obj("Reflection Probe").AddComponent<ControlProbe>();
         probe.plane = mirror.transform;
         probe.character = car;
 
-        var database = With<InvDatabase>(Obj("Item Database"));
+        var database = Obj("Item Database").AddComponent<InvDatabase>();
         string[] names = { "Sport Rims", "Spoiler", "Neon Kit" };
         for (int i = 0; i < names.Length; i++)
             database.items.Add(new InvBaseItem { id16 = i, name = names[i], slot = (InvBaseItem.Slot)(i + 1), minItemLevel = 1, maxItemLevel = 10 * (i + 1) });
         var garage = Obj("Garage Equipment");
-        With<EquipItems>(garage).itemIDs = new[] { 0, 2 };
-        With<EquipRandomItem>(Obj("Random Item Button")).equipment = With<InvEquipment>(garage);
+        garage.AddComponent<EquipItems>().itemIDs = new[] { 0, 2 };
+        Obj("Random Item Button").AddComponent<EquipRandomItem>().equipment = garage.AddComponent<InvEquipment>();
     }
 
     static readonly string[] sliderNames =
@@ -176,12 +174,12 @@ public static class Scenes
     {
         var manager = Obj("GameManager").AddComponent<GameManager>();
         var spawn = Obj("PlayerInGame", null, new Vector3(0, 0, 0));
-        Set(manager, "_playerInGame", With<PlayerInGame>(spawn));
+        Set(manager, "_playerInGame", spawn.AddComponent<PlayerInGame>());
 
         var mainCamera = Obj("Main Camera", null, new Vector3(0, 2, -6));
-        With<AmplifyColorEffect>(mainCamera);
-        Set(manager, "_mainCamera", With<Camera>(mainCamera));
-        Set(manager, "mapCamera", With<Camera>(Obj("Map Camera", null, new Vector3(0, 120, 0))));
+        mainCamera.AddComponent<AmplifyColorEffect>();
+        Set(manager, "_mainCamera", mainCamera.AddComponent<Camera>());
+        Set(manager, "mapCamera", Obj("Map Camera", null, new Vector3(0, 120, 0)).AddComponent<Camera>());
         Set(manager, "UiRoot", Obj("UI Root"));
         Set(manager, "ChangeLUTTex", Obj("LUT"));
 
@@ -196,22 +194,22 @@ public static class Scenes
         ui.OptionsButtons.SetActive(false);
         ui.ReturnToLobby.SetActive(false);
         Set(manager, "_uiCanvasFields", ui);
-        manager.GameMessagesTxt = With<TMP_Text>(Obj("Game Messages", canvas));
+        manager.GameMessagesTxt = Obj("Game Messages", canvas).AddComponent<TMP_Text>();
         manager.meshTree = new MeshTreeBase();
         foreach (var name in sliderNames)
-            Set(manager, name, With<Slider>(Obj(name, ui.CustomizationPanel.transform)));
-        Set(manager, "_graphicsLevelDropdown", With<Dropdown>(Obj("Graphics Level Dropdown", ui.OptionsPanel.transform)));
+            Set(manager, name, Obj(name, ui.CustomizationPanel.transform).AddComponent<Slider>());
+        Set(manager, "_graphicsLevelDropdown", Obj("Graphics Level Dropdown", ui.OptionsPanel.transform).AddComponent<Dropdown>());
 
-        var customizer = With<RCC_CustomizerExample>(Obj("Customizer"));
+        var customizer = Obj("Customizer").AddComponent<RCC_CustomizerExample>();
         customizer.menus = new[] { Obj("Paint Menu", canvas), Obj("Wheels Menu", canvas), Obj("Upgrade Menu", canvas) };
         foreach (var menu in customizer.menus) menu.SetActive(false);
         Set(manager, "rcc_CustomizerExample", customizer);
 
         var rearView = Obj("Rear View Canvas");
-        With<RearViewCanvas>(rearView);
+        rearView.AddComponent<RearViewCanvas>();
         var group = Obj("Rear View Group", rearView.transform);
-        Set(manager, "_rearViewCanvasGroup", With<CanvasGroup>(group));
-        manager.RearView_RawImage = With<RawImage>(Obj("Rear View Image", group.transform));
+        Set(manager, "_rearViewCanvasGroup", group.AddComponent<CanvasGroup>());
+        manager.RearView_RawImage = Obj("Rear View Image", group.transform).AddComponent<RawImage>();
 
         var street = Box("Street", new Vector3(0, -0.5f, 0), new Vector3(200, 1, 20000));
         street.tag = "Street";
@@ -280,12 +278,12 @@ public static class Scenes
         var taillights = Obj("Taillights", t).AddComponent<Renderer>();
         taillights.sharedMaterial = new Material("Taillights");
         Set(vehicle, "_taillights", new VehicleControl.Taillights { taillightsRend = taillights });
-        vehicle.carLights = new VehicleControl.CarLights { reverseLights = new List<Light> { With<Light>(Obj("Reverse Light L", t)), With<Light>(Obj("Reverse Light R", t)) } };
-        vehicle.carSounds = new VehicleControl.CarSounds { nitro = With<AudioSource>(Obj("Nitro Sound", t)), switchGear = With<AudioSource>(Obj("Gear Sound", t)) };
+        vehicle.carLights = new VehicleControl.CarLights { reverseLights = new List<Light> { Obj("Reverse Light L", t).AddComponent<Light>(), Obj("Reverse Light R", t).AddComponent<Light>() } };
+        vehicle.carSounds = new VehicleControl.CarSounds { nitro = Obj("Nitro Sound", t).AddComponent<AudioSource>(), switchGear = Obj("Gear Sound", t).AddComponent<AudioSource>() };
         vehicle.carParticles = new VehicleControl.CarParticles
         {
             brakeParticlePerfab = brakeParticles,
-            shiftParticles = new List<ParticleSystem> { With<ParticleSystem>(Obj("Nitro Flame L", t)), With<ParticleSystem>(Obj("Nitro Flame R", t)) }
+            shiftParticles = new List<ParticleSystem> { Obj("Nitro Flame L", t).AddComponent<ParticleSystem>(), Obj("Nitro Flame R", t).AddComponent<ParticleSystem>() }
         };
         vehicle.carSetting = new VehicleControl.CarSetting
         {
@@ -297,18 +295,18 @@ public static class Scenes
 
         var shadow = Obj("Stunt Shadow", t);
         shadow.AddComponent<Renderer>().sharedMaterial = ShadowMaterial();
-        var raycastShadow = With<RaycastShadowPlayer>(shadow);
+        var raycastShadow = shadow.AddComponent<RaycastShadowPlayer>();
         raycastShadow.carTransform = t;
         raycastShadow.RaycastOriginOcclusion = DownRay(t, 1);
         shadow.SetActive(false);
         Set(vehicle, "_stuntObjects_Shadow", shadow);
 
         var engineSound = Obj("Engine Sound", t);
-        With<RealisticEngineSound>(engineSound);
-        With<SoldaTec.RCK_RES2>(engineSound);
+        engineSound.AddComponent<RealisticEngineSound>();
+        engineSound.AddComponent<SoldaTec.RCK_RES2>();
         var rearCamera = Obj("Rear View Camera", t, new Vector3(0, 1.2f, -0.5f));
-        With<Camera>(rearCamera);
-        With<AmplifyColorEffect>(rearCamera);
+        rearCamera.AddComponent<Camera>();
+        rearCamera.AddComponent<AmplifyColorEffect>();
         return root;
     }
 }

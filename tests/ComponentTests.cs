@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,9 +12,6 @@ public class ComponentTests : IDisposable
 
     public ComponentTests() { Engine.Reset(); Console.SetOut(log); }
     public void Dispose() { Console.SetOut(stdout); Screen.fullScreen = true; }
-
-    static void Set(object o, string field, object v) =>
-        o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, v);
 
     static Transform At(Vector3 p, Quaternion r) { var t = new GameObject("t").transform; t.SetPositionAndRotation(p, r); return t; }
 
@@ -226,8 +222,8 @@ public class ComponentTests : IDisposable
         var g = new GameObject("splash");
         g.SetActive(false);
         var s = g.AddComponent<SplashManager>();
-        Set(s, "playButtons", buttons);
-        Set(s, "loadingTextGo", text);
+        Scenes.Set(s, "playButtons", buttons);
+        Scenes.Set(s, "loadingTextGo", text);
         g.SetActive(true);
         Engine.Run(1.9f);
         Assert.False(buttons.activeSelf || text.activeSelf);
