@@ -106,6 +106,11 @@ public static class Program
     {
         if (type == typeof(GameObject)) return Find(value);
         if (type.IsEnum) return Enum.Parse(type, value, true);
+        if (type == typeof(Vector3))
+        {
+            var xyz = value.Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+            return new Vector3(xyz[0], xyz[1], xyz[2]);
+        }
         // A collision with the named object, at the speed the target moves.
         if (type == typeof(Collision))
         {

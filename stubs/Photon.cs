@@ -28,6 +28,7 @@ namespace Photon.Pun
         public static void Disconnect()
         {
             SetState(false, false);
+            Debug.Log("PhotonNetwork: disconnected");
             Engine.Broadcast("OnDisconnectedFromPhoton");
         }
     }
