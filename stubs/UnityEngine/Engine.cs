@@ -197,18 +197,19 @@ namespace UnityEngine
         {
             if (!b.enableCalled) return;
             b.enableCalled = false;
-            if (b is MonoBehaviour m)
-            {
-                m.routines.Clear();
-                Call(m, "OnDisable");
-            }
+            if (b is MonoBehaviour m) Call(m, "OnDisable");
         }
 
         /// <summary>OnDisable for the scripts of an object that is about to turn inactive.</summary>
         internal static void Deactivate(GameObject go)
         {
             foreach (var child in go.transform.children.ToArray()) if (child.gameObject.activeSelf) Deactivate(child.gameObject);
-            foreach (var c in go.components.ToArray()) if (c is Behaviour b) Disable(b);
+            foreach (var c in go.components.ToArray())
+            {
+                // An inactive object's coroutines stop; a disabled script's go on.
+                if (c is MonoBehaviour m) m.routines.Clear();
+                if (c is Behaviour b) Disable(b);
+            }
         }
 
         internal static void Destroy(Object o)
