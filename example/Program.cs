@@ -153,6 +153,7 @@ public static class Program
         switch (value)
         {
             case null: return "null";
+            case Mesh mesh when mesh: return mesh.name + " " + Format(mesh.vertices, false);
             case UnityEngine.Object o: return o ? o.name : "null";
             case string s: return s;
             case float f: return f.ToString("0.###", CultureInfo.InvariantCulture);
