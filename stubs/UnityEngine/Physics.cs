@@ -151,12 +151,9 @@ namespace UnityEngine
         {
             Vector3 forward = transform.forward;
             float drive = 0, brake = 0;
-            var wheels = GetComponentsInChildren<WheelCollider>().Where(w => w.enabled).ToArray();
-            bool grounded = false;
-            foreach (var w in wheels)
+            var grounded = GetComponentsInChildren<WheelCollider>().Where(w => w.enabled && w.GetGroundHit(out _)).ToArray();
+            foreach (var w in grounded)
             {
-                if (!w.GetGroundHit(out _)) continue;
-                grounded = true;
                 drive += w.motorTorque / w.radius;
                 brake += w.brakeTorque / w.radius;
             }
@@ -165,11 +162,10 @@ namespace UnityEngine
             float along = Vector3.Dot(velocity, forward);
             float slowed = Mathf.MoveTowards(along, 0, brake / mass * dt);
             velocity += forward * (slowed - along);
-            if (grounded) velocity.y = Math.Max(velocity.y, 0);
+            if (grounded.Length > 0) velocity.y = Math.Max(velocity.y, 0);
             else if (useGravity) velocity += Vector3.down * 9.81f * dt;
             transform.position += velocity * dt;
-            foreach (var w in wheels)
-                if (w.GetGroundHit(out _)) w.rpm = Vector3.Dot(velocity, forward) / (2 * (float)Math.PI * w.radius) * 60;
+            foreach (var w in grounded) w.rpm = Vector3.Dot(velocity, forward) / (2 * (float)Math.PI * w.radius) * 60;
         }
     }
 
