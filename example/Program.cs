@@ -90,7 +90,7 @@ public static class Program
     /// </summary>
     static void Call(GameObject target, string method, string[] args)
     {
-        foreach (var component in target.GetComponentsInChildren<Component>().Where(c => c.gameObject == target))
+        foreach (var component in target.GetComponents<Component>())
         {
             var m = component.GetType().GetMethods(Members).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
             if (m == null) continue;
@@ -130,7 +130,7 @@ public static class Program
         text.AppendLine($"{go.name}: {(go.activeInHierarchy ? "active" : "inactive")}");
         var children = string.Join(", ", go.transform.Cast<Transform>().Select(c => c.name));
         text.AppendLine($"  position = {go.transform.position}, rotation = {go.transform.eulerAngles}, children = [{children}]");
-        foreach (var c in go.GetComponentsInChildren<Component>().Where(c => c.gameObject == go && !(c is Transform)))
+        foreach (var c in go.GetComponents<Component>().Where(c => !(c is Transform)))
         {
             var type = c.GetType();
             foreach (var member in type.GetMembers(BindingFlags.Instance | BindingFlags.Public))

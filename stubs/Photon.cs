@@ -42,7 +42,7 @@ namespace Photon.Pun
 
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
-            foreach (var script in gameObject.GetComponentsInChildren<MonoBehaviour>().Where(s => s.gameObject == gameObject))
+            foreach (var script in gameObject.GetComponents<MonoBehaviour>())
             {
                 var method = script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .FirstOrDefault(m => m.Name == methodName && m.GetCustomAttribute<PunRPC>() != null);
