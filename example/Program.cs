@@ -48,6 +48,12 @@ public static class Program
                 break;
             case "key":
                 var keys = args[0].Split('+').Select(k => Enum.Parse<KeyCode>(k, true)).ToArray();
+                // `key NAME down` holds it across later commands until `key NAME up`.
+                if (args.Length > 1 && (args[1] == "down" || args[1] == "up"))
+                {
+                    foreach (var k in keys) Input.SetKey(k, args[1] == "down");
+                    break;
+                }
                 foreach (var k in keys) Input.SetKey(k, true);
                 Engine.Frame();
                 Input.SetKey(keys.Last(), false);
@@ -75,6 +81,9 @@ public static class Program
                 break;
             case "show":
                 Console.Write(Show(Find(args[0])));
+                break;
+            case "status":
+                Console.Write(Status());
                 break;
             default:
                 Console.WriteLine("unknown command: " + words[0]);
@@ -137,7 +146,7 @@ public static class Program
             {
                 bool engine = member.DeclaringType.Assembly == typeof(Component).Assembly;
                 // Reading these would give the component its own copy of the shared asset.
-                if (engine && (member.DeclaringType != type && member.Name != "enabled" || member.Name == "material" || member.Name == "mesh")) continue;
+                if (engine && (member.DeclaringType != type && member.Name != "enabled" || member is PropertyInfo && (member.Name == "material" || member.Name == "mesh"))) continue;
                 object value;
                 if (member is FieldInfo f) value = f.GetValue(c);
                 else if (member is PropertyInfo p && p.GetIndexParameters().Length == 0 && p.CanRead) value = p.GetValue(c);
@@ -148,12 +157,28 @@ public static class Program
         return text.ToString();
     }
 
+    /// <summary>
+    /// The engine's values that no object holds, Photon's state and the saved preferences, one a line.
+    /// </summary>
+    static string Status()
+    {
+        var text = new System.Text.StringBuilder();
+        foreach (var type in new[] { typeof(Application), typeof(Screen), typeof(AudioListener), typeof(Time), typeof(QualitySettings), typeof(Physics), typeof(PhotonNetwork) })
+            foreach (var p in type.GetProperties(BindingFlags.Static | BindingFlags.Public))
+                text.AppendLine($"{type.Name}.{p.Name} = {Format(p.GetValue(null), false)}");
+        text.AppendLine($"PlayerPrefs: {PlayerPrefs.All.Count} saved");
+        foreach (var pref in PlayerPrefs.All) text.AppendLine($"  {pref.Key} = {Format(pref.Value, false)}");
+        return text.ToString();
+    }
+
     static string Format(object value, bool nested)
     {
         switch (value)
         {
             case null: return "null";
             case Mesh mesh when mesh: return mesh.name + " " + Format(mesh.vertices, false);
+            case Material material when material: return material.name + " {" + string.Join(", ", material.Properties.Select(p => p.Key + "=" + Format(p.Value, false))) + "}";
+            case InvGameItem item: return $"{item.baseItem.name} ({item.quality}, level {item.itemLevel})";
             case UnityEngine.Object o: return o ? o.name : "null";
             case string s: return s;
             case float f: return f.ToString("0.###", CultureInfo.InvariantCulture);

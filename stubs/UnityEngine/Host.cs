@@ -93,6 +93,9 @@ namespace UnityEngine
         public static void SetString(string key, string value) => values[key] = value;
         public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteAll() => values.Clear();
+
+        /// <summary>Host: the saved preferences, for display.</summary>
+        public static IReadOnlyDictionary<string, object> All => values;
     }
 
     public static class Application

@@ -38,6 +38,9 @@ namespace UnityEngine
         public Color GetColor(string property) => Get<Color>(property);
         public void SetColor(string property, Color value) => properties[property] = value;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
+
+        /// <summary>Host: the properties set on it, for display.</summary>
+        public IReadOnlyDictionary<string, object> Properties => properties;
     }
 
     public class Renderer : Component
