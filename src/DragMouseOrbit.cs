@@ -83,7 +83,7 @@ public class DragMouseOrbit : MonoBehaviour
 
 	        if (raycastHit)
 	        {
-	            camera1Distance -= hit.distance;
+	            camera1Distance = hit.distance;
 	        }
 
 	        var negDistance = new Vector3(0.0f, 0.0f, -camera1Distance);

@@ -351,13 +351,19 @@ public class GameManager : MonoBehaviour
         if (GraphicsQualityLevel == 0)
         {
             GraphicsQualityLevel = 1;
-            _graphicsLevelDropdown.value = 1;
+            if (_graphicsLevelDropdown)
+            {
+                _graphicsLevelDropdown.value = 1;
+            }
             SetGraphicsQuality(1);
         }
         else
         {
             GraphicsQualityLevel = 0;
-            _graphicsLevelDropdown.value = 0;
+            if (_graphicsLevelDropdown)
+            {
+                _graphicsLevelDropdown.value = 0;
+            }
             SetGraphicsQuality(0);
         }
 

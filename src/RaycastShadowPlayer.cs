@@ -37,7 +37,7 @@ public class RaycastShadowPlayer : MonoBehaviour
 
     void Start()
     {
-        rendererMaterial = m_renderer.material;
+        rendererMaterial = m_renderer.sharedMaterial;
         instanceMaterial = new Material(rendererMaterial) { name = rendererMaterial.name + " (Instance)" };
         m_renderer.material = instanceMaterial;
         shadowOffset = new Vector3(0f, 0.08f,0f); 

@@ -34,7 +34,7 @@ public class RemoteCarShadow : MonoBehaviour
     void Start()
     {
         m_renderer = this.GetComponent<Renderer>();
-        rendererMaterial = m_renderer.material;
+        rendererMaterial = m_renderer.sharedMaterial;
         instanceMaterial = new Material(rendererMaterial) { name = rendererMaterial.name + " (Instance)" };
         m_renderer.material = instanceMaterial;
         shadowOffset = new Vector3(0f, 0.06f, 0f);

@@ -476,6 +476,7 @@ public class VehicleControl : MonoBehaviour
         if (!carSetting.automaticGear)
         {
             carSetting.automaticGear = true;
+            NeutralGear = false;
             PlayerPrefs.SetInt("automaticGear", 1);
         }
     }

@@ -84,7 +84,9 @@ public class ComponentTests : IDisposable
         Assert.Equal(4.5f, Dist(o), 3);
         Box(new Vector3(0, 0, -2), new Vector3(4, 4, 1)); // near face 1.5 from the target
         Engine.Frame();
-        Assert.InRange(Dist(o), 2.95f, 3.05f);
+        Assert.InRange(Dist(o), 1.45f, 1.55f);
+        Engine.Frame();
+        Assert.InRange(Dist(o), 1.45f, 1.55f);
     }
 
     [Fact]

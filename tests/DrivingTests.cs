@@ -125,6 +125,17 @@ public class DrivingTests
     }
 
     [Fact]
+    public void ManualNeutralStart_ToggledToAutomatic_Drives()
+    {
+        var car = GameScene.Load(1, ("automaticGear", 0));
+        Assert.True(car.NeutralGear);
+        GameScene.Key(KeyCode.G);
+        Input.SetAxis("Vertical", 1);
+        Engine.Run(1);
+        Assert.True(!car.NeutralGear && car.speed > 5, $"{car.speed} km/h in gear {car.currentGear}");
+    }
+
+    [Fact]
     public void Nitro_DrainsWithBoostAndSoundThenRefills()
     {
         var car = Drive(1.2f);
@@ -225,5 +236,10 @@ public class DrivingTests
         Input.SetAxis("Vertical", -1); // still in gear 1
         Engine.Frame();
         Assert.True(res.gasPedalPressing && car.currentGear == 1);
+        Engine.Run(1);
+        Assert.True(res.isReversing);
+        Input.SetAxis("Vertical", 1); // forward throttle clears reversing here too
+        Engine.Run(2);
+        Assert.True(car.currentGear > 0 && !res.isReversing, $"gear {car.currentGear}");
     }
 }

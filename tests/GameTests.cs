@@ -70,6 +70,14 @@ public class GameTests
         GameScene.Key(KeyCode.Q);
         Engine.Frame();
         Assert.Equal(0, GameManager.GraphicsQualityLevel);
+
+        // Without a dropdown, which Awake allows, Q still toggles and the message still clears.
+        Scenes.Set(GameScene.Get<GameManager>("GameManager"), "_graphicsLevelDropdown", null);
+        Engine.Run(1.1f);
+        GameScene.Key(KeyCode.Q);
+        Engine.Run(1.1f);
+        Assert.Equal(1, GameManager.GraphicsQualityLevel);
+        Assert.Equal("", message.text);
     }
 
     [Fact]

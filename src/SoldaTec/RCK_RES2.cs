@@ -124,6 +124,10 @@ namespace SoldaTec
                         if (Input.GetAxis("Vertical") >= gasPedalSensity || Input.GetAxis("Vertical") <= -gasPedalSensity)
                         {
                             res.gasPedalPressing = true;
+                            if (Input.GetAxis("Vertical") >= gasPedalSensity)
+                            {
+                                res.isReversing = false;
+                            }
                         }
                         else if (Input.GetAxis("Vertical") < gasPedalSensity && Input.GetAxis("Vertical") > -gasPedalSensity)
                         {
@@ -134,6 +138,7 @@ namespace SoldaTec
                     {
                         if (rck.accelFwd == 1)
                         {
+                            res.isReversing = false;
                             res.gasPedalPressing = true;
                         }
                         else if (rck.accelBack != -1)
@@ -145,12 +150,12 @@ namespace SoldaTec
                             res.gasPedalPressing = true;
                         }
                     }
-                    // The wait time is only re-read on this branch, so edits to waitAtShifting in
-                    // the inspector take effect here.
-                    if (_waitAtShifting != waitAtShifting)
-                    {
-                        UpdateWait();
-                    }
+                }
+                // The wait time is re-read every frame, so edits to waitAtShifting in the
+                // inspector take effect on the next shift.
+                if (_waitAtShifting != waitAtShifting)
+                {
+                    UpdateWait();
                 }
                 // Runs after the throttle logic, so reversing wins for this frame; forward
                 // throttle clears it again on the next frame.
