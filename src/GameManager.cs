@@ -186,7 +186,7 @@ public class GameManager : MonoBehaviour
         RearViewCanvasGroup.alpha = 0;
 
         // Set initial rear mirror texture visibility state.
-        m_renderMirrorTex_Visible = PlayerPrefs.GetInt(GamePrefs.RenderMirrorVisiblePref, 1) == 1 ? true : false;
+        m_renderMirrorTex_Visible = PlayerPrefs.GetInt(GamePrefs.RenderMirrorVisiblePref, 1) == 1;
         Update_RearViewMirror_Rect();
 
         if (_graphicsLevelDropdown)
@@ -506,7 +506,7 @@ public class GameManager : MonoBehaviour
 
             // Leaving map view restores mirror visibility from the saved pref rather than from the
             // state before the map was opened.
-            m_renderMirrorTex_Visible = PlayerPrefs.GetInt(GamePrefs.RenderMirrorVisiblePref, 1) == 1 ? true : false;
+            m_renderMirrorTex_Visible = PlayerPrefs.GetInt(GamePrefs.RenderMirrorVisiblePref, 1) == 1;
         }
 
         Update_RearViewMirror_Rect();

@@ -110,8 +110,7 @@ public class VehicleControl : MonoBehaviour
         return _wheelComponent;
     }
 
-    private void SetupCarWheels // настроить свойства колайдеров
-        ()
+    private void SetupCarWheels() // настроить свойства колайдеров
     {
         // Indexes 0 and 1 are the front wheels and 2 and 3 the rear. Later code relies on this
         // order for braking, smoke and brake callipers.
@@ -249,7 +248,7 @@ public class VehicleControl : MonoBehaviour
             if (_taillights.taillightsRend) // выключить задние фары у чужой машинки
             {
                 taillightsMaterial.EnableKeyword("_EMISSION");
-                taillightsMaterial.SetColor("_EmissionColor", new Color(0, 0, 0, 1) * 1);
+                taillightsMaterial.SetColor("_EmissionColor", new Color(0, 0, 0, 1));
 
                 foreach (var light in carLights.reverseLights)
                 {
@@ -667,11 +666,11 @@ public class VehicleControl : MonoBehaviour
                 {
                     // Coasting or neutral applies a 2000 holding torque, so the car slows without
                     // input.
-                    wheelCollider.brakeTorque = wheelCollider.brakeTorque = 2000; // 2000
+                    wheelCollider.brakeTorque = 2000; // 2000
                 }
                 else
                 {
-                    wheelCollider.brakeTorque = wheelCollider.brakeTorque = 0;
+                    wheelCollider.brakeTorque = 0;
                 }
 
                 if (speed > 0.0f)
@@ -985,7 +984,7 @@ public class VehicleControl : MonoBehaviour
             // 4..22, and 22 is clamped to the last entry, so the first four entries are never
             // read. Example: 2000 rpm gives index 8 and factor 1; 5000 rpm gives index 20 and
             // factor 0.1.
-            int eff = (int)((float)(motorRPM / (float)efficiencyTableStep));
+            int eff = (int)(motorRPM / efficiencyTableStep);
 
             if (eff >= efficiencyTable.Length) { eff = efficiencyTable.Length - 1; }
             if (eff < 0) { eff = 0; }
@@ -1022,7 +1021,7 @@ public class VehicleControl : MonoBehaviour
                                 // The previous torque is kept at 90% and the full new torque is
                                 // added, so under steady conditions it builds toward ten times
                                 // motorTorque. Example: 1600 per step settles near 16000.
-                                wheelCollider.motorTorque = (prevMotorTorque * 0.9f) + (motorTorque * 1);
+                                wheelCollider.motorTorque = (prevMotorTorque * 0.9f) + motorTorque;
                             }
                             else
                             {
@@ -1196,7 +1195,7 @@ public class VehicleControl : MonoBehaviour
                     reverseLight.intensity = 0;
                 }
                 
-                reverseLight.enabled = reverseLight.intensity == 0 ? false : true;
+                reverseLight.enabled = reverseLight.intensity != 0;
             }
         }
 
@@ -1213,7 +1212,7 @@ public class VehicleControl : MonoBehaviour
                     reverseLight.intensity = 0;
                 }
 
-                reverseLight.enabled = reverseLight.intensity == 0 ? false : true;
+                reverseLight.enabled = reverseLight.intensity != 0;
             }
         }
     }
