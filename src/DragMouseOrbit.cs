@@ -69,8 +69,7 @@ public class DragMouseOrbit : MonoBehaviour
 	        // Pitch stays between 2 and 30 degrees.
 	        rotationXAxis = ClampAngle(rotationXAxis, yMinLimit, yMaxLimit);
 
-	        var toRotation = Quaternion.Euler(rotationXAxis, rotationYAxis, 0);
-	        var rotation = toRotation;
+	        var rotation = Quaternion.Euler(rotationXAxis, rotationYAxis, 0);
 
 	        if (mouse_Pos.x > 0.2f && mouse_Pos.x < 0.8f && mouse_Pos.y > 0.3f && mouse_Pos.y < 0.7f)
 	        {

@@ -17,7 +17,7 @@ public class EquipItems : MonoBehaviour {
 
 			// The int Random.Range excludes its upper bound, so quality is drawn from 0 to 11 and
 			// cast to the enum.
-			int itemCount = 12;
+			int qualityCount = 12;
 
 			// Go through each item
 			for (int i = 0, imax = itemIDs.Length; i < imax; ++i) {
@@ -29,7 +29,7 @@ public class EquipItems : MonoBehaviour {
 				if (baseItem != null) {
 					// Create a sample item
 					var item = new InvGameItem(itemID, baseItem);
-					item.quality = (InvGameItem.Quality)Random.Range(0, itemCount);
+					item.quality = (InvGameItem.Quality)Random.Range(0, qualityCount);
 					// Level is random within the base item's own min–max range.
 					item.itemLevel = NGUITools.RandomRange(baseItem.minItemLevel, baseItem.maxItemLevel);
 

@@ -15,13 +15,13 @@ public class EquipRandomItem : MonoBehaviour {
 		var list = InvDatabase.list[0].items;
 		if (list.Count == 0) return;
 
-		int itemCount = 12;
+		int qualityCount = 12;
 
 		// Create a sample item
 		int index = Random.Range(0, list.Count);
 		var baseItem = list[index];
 		var item = new InvGameItem(index, baseItem);
-		item.quality = (InvGameItem.Quality)Random.Range(0, itemCount);
+		item.quality = (InvGameItem.Quality)Random.Range(0, qualityCount);
 		item.itemLevel = NGUITools.RandomRange(baseItem.minItemLevel, baseItem.maxItemLevel);
 
 		// Equip this item

@@ -607,7 +607,7 @@ public class VehicleControl : MonoBehaviour
         // handle speed and turning
 
         float spinningWheels = 0;
-        int c = 0;
+        int drivingWheelCount = 0;
         int particleIndex = 0;
         bool spinned = false;
 
@@ -633,7 +633,7 @@ public class VehicleControl : MonoBehaviour
                     spinningWheels += carSetting.idleRPM * accel;
                 }
 
-                c++;
+                drivingWheelCount++;
             }
 
             if (brake || accel < 0) // брекать
@@ -731,9 +731,9 @@ public class VehicleControl : MonoBehaviour
 
                     curTorque = (powerShift > 0) ? carSetting.shiftPower : carSetting.carPower;
 
-                    foreach (var parTime in carParticles.shiftParticles)
+                    foreach (var particles in carParticles.shiftParticles)
                     {
-                        var em = parTime.emission;
+                        var em = particles.emission;
                         em.rateOverTime = 50f;
                     }
                 }
@@ -750,9 +750,9 @@ public class VehicleControl : MonoBehaviour
                     powerShift = Mathf.MoveTowards(powerShift, 100, Time.deltaTime * 5);
                     curTorque = carSetting.carPower;
 
-                    foreach (var parTime in carParticles.shiftParticles)
+                    foreach (var particles in carParticles.shiftParticles)
                     {
-                        var em = parTime.emission;
+                        var em = particles.emission;
                         em.rateOverTime = 0;
                     }
                 }
@@ -970,9 +970,9 @@ public class VehicleControl : MonoBehaviour
         {
             // This averages over the driving wheels. With no driving wheels, spinningWheels stays
             // 0.
-            if (c > 1)
+            if (drivingWheelCount > 1)
             {
-                spinningWheels /= c;
+                spinningWheels /= drivingWheelCount;
             }
 
             // apply torque to driving wheels
@@ -1049,8 +1049,8 @@ public class VehicleControl : MonoBehaviour
                     // The divisor grows with speed, so steering narrows as the car goes faster.
                     // With maxSteerAngle 45, the front wheels reach 45° up to 45 km/h, 22.5° at 90
                     // km/h and 11.25° at 180 km/h. Rear wheels have maxSteer 0 and never steer.
-                    float steerAngle = Mathf.Clamp(speed / carSetting.maxSteerAngle, 1.0f, carSetting.maxSteerAngle);
-                    wheelCollider.steerAngle = steer * (wheelCol.maxSteer / steerAngle);
+                    float steerDivisor = Mathf.Clamp(speed / carSetting.maxSteerAngle, 1.0f, carSetting.maxSteerAngle);
+                    wheelCollider.steerAngle = steer * (wheelCol.maxSteer / steerDivisor);
                 }
             }
 
@@ -1157,8 +1157,8 @@ public class VehicleControl : MonoBehaviour
             // by 0.005 rad/s per step so the car stops spinning.
             if (carSetting.shiftCenter.x == 0)
             {
-                float angleZ = Mathf.MoveTowards(carRigid.angularVelocity.y, 0, 0.005f);
-                carRigid.angularVelocity = new Vector3(carRigid.angularVelocity.x, angleZ, carRigid.angularVelocity.z);
+                float yawRate = Mathf.MoveTowards(carRigid.angularVelocity.y, 0, 0.005f);
+                carRigid.angularVelocity = new Vector3(carRigid.angularVelocity.x, yawRate, carRigid.angularVelocity.z);
             }
         }
 
