@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The driving jobs of VehicleControl and RCK_RES2, on the player's car in the example's Game scene.
+/// Driving with VehicleControl and RCK_RES2, on the player's car in the example's Game scene.
 /// </summary>
 public class DrivingTests
 {
